@@ -292,7 +292,7 @@ namespace WelleMex
       try
       {
         HttpClient client = new();
-        var url = "https://inspections.example/api/inspection/check";
+        var url = Globals.ServiceUrl("https://inspections.example/api/inspection/check");
 
         var inspection = new JsonObject();
         inspection.Add("cleaningID", cleaningID);
@@ -317,10 +317,14 @@ namespace WelleMex
 
     private void ShowKeyboardButton(object sender, EventArgs eventArgs)
     {
+      hideKeyboardBtn.IsVisible = true;
     }
 
     private void HideKeyboardClicked(object? sender, EventArgs e)
     {
+      Reason.IsEnabled = false;
+      Reason.IsEnabled = true;
+      hideKeyboardBtn.IsVisible = false;
     }
     private async void OnPhotoClicked(object sender, EventArgs e)
     {

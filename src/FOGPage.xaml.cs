@@ -5,11 +5,9 @@ using WelleMex.Models;
 using System;
 using System.Collections.Generic;
 
-using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Maui.Behaviors;
 
 
-using ToastUtils;
 
 public partial class FOGPage : ContentPage
 {
@@ -89,6 +87,7 @@ public partial class FOGPage : ContentPage
 
     private void Entry_Focused(object sender, FocusEventArgs e)
     {
+        ShowKeyboardButton(sender, e);
         if (DeviceInfo.Current.Platform == DevicePlatform.iOS)
         {
             // On iOS the page is shifted up while the reason editor has focus so the keyboard does
@@ -141,7 +140,7 @@ public partial class FOGPage : ContentPage
 
     private void ShowKeyboardButton(object sender, System.EventArgs eventArgs)
     {
-
+        hideKeyboardBtn.IsVisible = true;
     }
 
     private void HideKeyboardClicked(object sender, System.EventArgs e)

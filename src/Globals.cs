@@ -30,5 +30,12 @@ namespace WelleMex
         public static Location currentLocation { get; set; }
 
         public static string origninalTrap { get; set; }
+
+        /// <summary>
+        /// Base address of the inspection services; when empty the coded addresses are used.
+        /// </summary>
+        public static string apiBaseUrl { get; set; } = string.Empty;
+
+        public static string ServiceUrl(string url) => string.IsNullOrEmpty(apiBaseUrl) ? url : apiBaseUrl.TrimEnd('/') + new Uri(url).PathAndQuery;
     }
 }

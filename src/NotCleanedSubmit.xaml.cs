@@ -79,7 +79,7 @@ public partial class NotCleanedSubmit : ContentPage
         try
         {
             var client = new HttpClient();
-            var url = "https://inspections-api.example/api/inspection/dataupload";
+            var url = Globals.ServiceUrl("https://inspections-api.example/api/inspection/dataupload");
             var data = new StringContent(json.ToString(), System.Text.Encoding.UTF8, "application/json");
             var response = await client.PostAsync(url, data);
 

@@ -90,7 +90,7 @@ public partial class SettingsPage : ContentPage
         try
         {
             HttpClient httpClient = new HttpClient();
-            string url = "https://validation-service.example/api/user/validate";
+            string url = Globals.ServiceUrl("https://validation-service.example/api/user/validate");
 
             var jsonObject = new JsonObject();
             jsonObject.Add("name", strName);

@@ -134,7 +134,7 @@ public partial class SubmitPage : ContentPage
             //Send the inspection data
             HttpClient client = new HttpClient();
 
-            string jsonString = "https://giapi.inspections.example/api/inspection/imageupload";
+            string jsonString = Globals.ServiceUrl("https://giapi.inspections.example/api/inspection/imageupload");
             dynamic inspectionUpload = new System.Text.Json.Nodes.JsonObject();
             inspectionUpload.Add("cleaningID", cleaningID);
             inspectionUpload.Add("imageData", imageData);
@@ -169,7 +169,7 @@ public partial class SubmitPage : ContentPage
             //Send the inspection data
             HttpClient client = new HttpClient();
 
-            string jsonString = "https://giapiV3.inspections.example/api/inspection/dataupload";
+            string jsonString = Globals.ServiceUrl("https://giapiV3.inspections.example/api/inspection/dataupload");
 
             var content =
                 new StringContent(json.ToString(),

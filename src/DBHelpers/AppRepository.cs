@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelleMex.Models;
-using static Android.Icu.Text.CaseMap;
 
 namespace WelleMex.DBHelpers;
 

@@ -1,0 +1,1 @@
+InspectionServer.InspectionServer.Build(args).Run();
