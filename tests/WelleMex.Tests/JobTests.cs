@@ -1,3 +1,4 @@
+using PhoneHost;
 using WelleMex.DBHelpers;
 using static WelleMex.Tests.TestApp;
 
@@ -94,17 +95,15 @@ public class JobTests
         Assert.Equal(("31337", "1", "No", "locked door", "No"),
             (phone.Text("StoreNumber"), phone.Text("Interceptor"), phone.Text("Successful"), phone.Text("Reason"), phone.Text("Acquired")));
 
-        phone.Run("tap submitBtn");
-        Assert.Equal("Update Successful", phone.AlertMessage());
-        Assert.Equal("1", Post("/api/inspection/check", $"{{\"cleaningID\": \"{CleaningID("31337", 1)}\"}}"));
-        phone.Run("answer OK", "tap homeBtn");
-        Assert.IsType<MainPage>(phone.CurrentPage);
+        UploadAndReturn(phone, CleaningID("31337", 1));
     }
 
     [Fact]
     public void FogReadingsMustTotalOneHundred()
     {
-        var phone = ToFog().Run("type fog 50", "tap repairsBtn");
+        var phone = ToFog().Run("tap fog");
+        Assert.Equal("", phone.Find<Entry>("fog").Text);
+        phone.Run("type fog 50", "tap repairsBtn");
         Assert.Equal("Readings Total =  50 %", phone.OpenAlert.Title);
         phone.Run("answer OK");
         Assert.IsType<FOGPage>(phone.CurrentPage);
@@ -158,9 +157,14 @@ public class JobTests
         phone.Run("tap submitBtn");
         Assert.Equal("Update Failed", phone.AlertMessage());
         Globals.apiBaseUrl = Environment.GetEnvironmentVariable("INSPECTION_API_URL");
-        phone.Run("answer OK", "tap submitBtn");
+        UploadAndReturn(phone.Run("answer OK"), CleaningID("31337", 3));
+    }
+
+    static void UploadAndReturn(Phone phone, string cleaningID)
+    {
+        phone.Run("tap submitBtn");
         Assert.Equal("Update Successful", phone.AlertMessage());
-        Assert.Equal("1", Post("/api/inspection/check", $"{{\"cleaningID\": \"{CleaningID("31337", 3)}\"}}"));
+        Assert.Equal("1", Post("/api/inspection/check", $"{{\"cleaningID\": \"{cleaningID}\"}}"));
         phone.Run("answer OK", "tap homeBtn");
         Assert.IsType<MainPage>(phone.CurrentPage);
     }

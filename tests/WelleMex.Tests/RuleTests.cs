@@ -1,3 +1,4 @@
+using PhoneHost;
 using WelleMex.DBHelpers;
 using static WelleMex.Tests.TestApp;
 
@@ -37,13 +38,20 @@ public class RuleTests
         Assert.Equal(("2", "owner absent"), (Record(CleaningID("01001", 2)).trapNumber, Record(CleaningID("01001", 2)).cleanedReason));
     }
 
+    /// <summary>Starts the app with a saved first-screen record as the current inspection.</summary>
+    static (Phone, AppRepository) StartWithRecord(string cleaningID)
+    {
+        var phone = Start();
+        var repo = new AppRepository(Globals.dbPathApp);
+        repo.InsertRecord(cleaningID, "42", "1", "Yes", "", null, "", "alex");
+        Globals.cleaningID = cleaningID;
+        return (phone, repo);
+    }
+
     [Fact]
     public void FogPageReloadsStoredReadingsAndTotalsUnreadableAsZero()
     {
-        var phone = Start();
-        Globals.cleaningID = "F";
-        var repo = new AppRepository(Globals.dbPathApp);
-        repo.InsertRecord("F", "42", "1", "Yes", "", null, "", "alex");
+        var (phone, repo) = StartWithRecord("F");
         repo.UpdateFOG("F", "", "70", "30", "No", " log book wet ");
         phone.Navigation.PushAsync(new FOGPage());
         phone.Run("show");
@@ -59,10 +67,7 @@ public class RuleTests
     [Fact]
     public void DeficienciesAndRepairsReloadUnknownValuesAsDefaults()
     {
-        var phone = Start();
-        Globals.cleaningID = "D";
-        var repo = new AppRepository(Globals.dbPathApp);
-        repo.InsertRecord("D", "42", "1", "Yes", "", null, "", "alex");
+        var (phone, repo) = StartWithRecord("D");
         repo.UpdateDeficiencies("D", "Seized", "N/A", "Cracked", "OK", "Missing", "OK", "OK", "Slow", "Yes", "");
         repo.UpdateRepairs("D", "yes", "Yes", "No", "Yes", "Maybe");
 
