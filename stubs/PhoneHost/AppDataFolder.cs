@@ -7,9 +7,9 @@ class AppDataFolder(string folder) : IFileSystem
 {
     public string AppDataDirectory { get; } = Directory.CreateDirectory(folder).FullName;
 
-    public string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, "cache")).FullName;
+    public string CacheDirectory => throw new NotSupportedException();
 
-    public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, filename)));
+    public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new NotSupportedException();
 
-    public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
+    public Task<bool> AppPackageFileExistsAsync(string filename) => throw new NotSupportedException();
 }

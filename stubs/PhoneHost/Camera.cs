@@ -5,14 +5,12 @@ using Microsoft.Maui.Storage;
 
 namespace PhoneHost;
 
-public class Camera : IMediaPicker
+class Camera(string photoFile) : IMediaPicker
 {
-    public string PhotoFile { get; set; }
-
     public bool IsCaptureSupported => true;
 
     public Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) =>
-        Task.FromResult(string.IsNullOrEmpty(PhotoFile) ? null : new FileResult(Path.GetFullPath(PhotoFile)));
+        Task.FromResult(string.IsNullOrEmpty(photoFile) ? null : new FileResult(Path.GetFullPath(photoFile)));
 
     public Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => throw new NotSupportedException();
 

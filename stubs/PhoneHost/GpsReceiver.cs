@@ -5,29 +5,27 @@ using Microsoft.Maui.Devices.Sensors;
 
 namespace PhoneHost;
 
-public class GpsReceiver : IGeolocation
+class GpsReceiver(string location) : IGeolocation
 {
-    public string Location { get; set; }
-
     public bool IsListeningForeground => false;
 
-    public bool IsEnabled => !string.IsNullOrEmpty(Location);
+    public bool IsEnabled => !string.IsNullOrEmpty(location);
 
     public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
 
     public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
 
-    public Task<Location> GetLastKnownLocationAsync() => GetLocationAsync(null, CancellationToken.None);
+    public Task<Location> GetLastKnownLocationAsync() => throw new NotSupportedException();
 
     public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
     {
         if (!IsEnabled)
             return Task.FromResult<Location>(null);
-        var parts = Location.Split(',');
+        var parts = location.Split(',');
         return Task.FromResult(new Location(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture)));
     }
 
-    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
+    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => throw new NotSupportedException();
 
-    public void StopListeningForeground() { }
+    public void StopListeningForeground() => throw new NotSupportedException();
 }

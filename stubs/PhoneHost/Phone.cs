@@ -19,18 +19,12 @@ public class Phone
     HeadlessContext context;
     Window window;
 
-    public GpsReceiver Gps { get; } = new();
-
-    public Camera Camera { get; } = new();
-
     public Phone(string dataFolder, string location, string photoFile)
     {
-        Gps.Location = location;
-        Camera.PhotoFile = photoFile;
         UiThread.Current.Enter();
         typeof(FileSystem).GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [new AppDataFolder(dataFolder)]);
-        typeof(Geolocation).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [Gps]);
-        typeof(MediaPicker).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [Camera]);
+        typeof(Geolocation).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [new GpsReceiver(location)]);
+        typeof(MediaPicker).GetMethod("SetDefault", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [new Camera(photoFile)]);
         ImagePlatform.Patch();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
     }
@@ -148,7 +142,7 @@ public class Phone
         if (!string.Equals(button, alert.Accept, StringComparison.OrdinalIgnoreCase) && !string.Equals(button, alert.Cancel, StringComparison.OrdinalIgnoreCase))
             return $"the alert has no button '{button}'";
         alerts.Remove(alert);
-        alert.Answer.SetResult(alert.Accept != null && string.Equals(button, alert.Accept, StringComparison.OrdinalIgnoreCase));
+        alert.Answer.SetResult(string.Equals(button, alert.Accept, StringComparison.OrdinalIgnoreCase));
         return null;
     }
 

@@ -5,7 +5,7 @@ using Microsoft.Maui.Dispatching;
 
 namespace PhoneHost;
 
-public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
+class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
     readonly BlockingCollection<Action> queue = new();
     Thread thread;
@@ -41,60 +41,15 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
         return true;
     }
 
-    public bool DispatchDelayed(TimeSpan delay, Action action)
-    {
-        Task.Delay(delay).ContinueWith(_ => queue.Add(action));
-        return true;
-    }
+    public bool DispatchDelayed(TimeSpan delay, Action action) => throw new NotSupportedException();
 
-    public IDispatcherTimer CreateTimer() => new Timer(this);
+    public IDispatcherTimer CreateTimer() => throw new NotSupportedException();
 
     public IDispatcher GetForCurrentThread() => this;
 
     public override void Post(SendOrPostCallback callback, object state) => queue.Add(() => callback(state));
 
-    public override void Send(SendOrPostCallback callback, object state)
-    {
-        if (!IsDispatchRequired)
-        {
-            callback(state);
-            return;
-        }
-        using var done = new ManualResetEventSlim();
-        queue.Add(() => { callback(state); done.Set(); });
-        done.Wait();
-    }
-
     public override SynchronizationContext CreateCopy() => this;
-
-    class Timer(UiThread ui) : IDispatcherTimer
-    {
-        System.Threading.Timer timer;
-
-        public TimeSpan Interval { get; set; }
-        public bool IsRepeating { get; set; } = true;
-        public bool IsRunning => timer != null;
-        public event EventHandler Tick;
-
-        public void Start()
-        {
-            Stop();
-            timer = new System.Threading.Timer(_ => ui.Dispatch(OnTick), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
-        }
-
-        public void Stop()
-        {
-            timer?.Dispose();
-            timer = null;
-        }
-
-        void OnTick()
-        {
-            if (!IsRepeating)
-                Stop();
-            Tick?.Invoke(this, EventArgs.Empty);
-        }
-    }
 
     /// <summary>Counts the app's open HTTP requests, since their answers come back on this queue.</summary>
     class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
