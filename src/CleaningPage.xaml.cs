@@ -29,13 +29,14 @@ namespace WelleMex
       // new one is inserted.
       AppRepo.RemoveAllInspectionRecords();
 
-      // The location lookup runs after the constructor returns. Globals.currentLocation is only
-      // replaced when a fix is found; otherwise the earlier value stays.
+      // The location lookup runs after the constructor returns. Globals.currentLocation takes this
+      // visit's result, so a failed lookup leaves no location rather than an earlier one.
       Dispatcher.Dispatch( async () =>
       {
         _location = await Utils.GPS.GetCurrentLocation();
         if (null == _location)
         {
+          Globals.currentLocation = null;
           await DisplayAlert("GPS", "Unable to get current location\nGPS Location is required to submit data.", "OK");
         }
         else
@@ -148,8 +149,9 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 1", "Data has already been sumitted for this Interceptor for " + today, "OK");
           });
-          // A trapNumber of 0 blocks OnFOGClicked and keeps Continue disabled on the Yes path.
-          trapNumber = 0;
+          // A trapNumber of 0 blocks OnFOGClicked and keeps Continue disabled on the Yes path. A
+          // late reply leaves a trap chosen since then in place.
+          trapNumber = trapNumber == 1 ? 0 : trapNumber;
         }
         if (exists == -1)
         {
@@ -157,7 +159,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 1", "An Error occured checking for exising trap data", "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 1 ? 0 : trapNumber;
         }
       }
     }
@@ -176,7 +178,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 2", "Data has already been sumitted for this Interceptor for " + today, "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 2 ? 0 : trapNumber;
         }
         if (exists == -1)
         {
@@ -184,7 +186,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 2", "An Error occured checking for exising Interceptor data", "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 2 ? 0 : trapNumber;
         }
       }
     }
@@ -203,7 +205,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 3", "Data has already been sumitted for this Interceptor for " + today, "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 3 ? 0 : trapNumber;
         }
         if (exists == -1)
         {
@@ -211,7 +213,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 3", "An Error occured checking for exising Interceptor data", "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 3 ? 0 : trapNumber;
         }
       }
     }
@@ -230,7 +232,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 4", "Data has already been sumitted for this Interceptor for " + today, "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 4 ? 0 : trapNumber;
         }
         if (exists == -1)
         {
@@ -238,7 +240,7 @@ namespace WelleMex
           {
             DisplayAlert("Interceptor 4", "An Error occured checking for exising Interceptor data", "OK");
           });
-          trapNumber = 0;
+          trapNumber = trapNumber == 4 ? 0 : trapNumber;
         }
       }
     }
@@ -291,7 +293,7 @@ namespace WelleMex
     {
       try
       {
-        HttpClient client = new();
+        using HttpClient client = new();
         var url = Globals.ServiceUrl("https://inspections.example/api/inspection/check");
 
         var inspection = new JsonObject();
@@ -413,8 +415,9 @@ namespace WelleMex
           }
           else
           {
-            // A "Yes" result keeps the record but overwrites the reason with a single space.
-            AppRepo.UpdateNotCleanedReason(" ", Globals.cleaningID);
+            // A "Yes" result keeps the later readings but overwrites the first-screen columns, with
+            // a single space as the reason.
+            AppRepo.UpdateRecord(Globals.cleaningID, Globals.strStore, trapNumber.ToString(), cleanNum, " ", Globals.currentLocation!, imageData, Globals.username!);
           }
         }
 

@@ -222,17 +222,16 @@ public partial class DeficienciesPage : ContentPage
     }
 
 	/// <summary>
-	/// CheckedChanged fires both for the button being cleared and the one being set, and the sender
-	/// is not always the checked one. Whichever event comes last decides the value kept, so the
-	/// field can briefly hold the value of the cleared button. The other group handlers below
-	/// follow the same pattern.
+	/// CheckedChanged fires both for the button being cleared and the one being set, in either
+	/// order. Only the event of the button being set changes the field, so the field keeps the
+	/// chosen value. The other group handlers below follow the same pattern.
 	/// </summary>
 	private void BDChanged(object sender, CheckedChangedEventArgs e)
 	{
 		// Value comes from the XAML Value attribute, so the stored strings are exactly those texts
 		// ("OK", "Broken", "Seized", "Missing", "N/A"), and OnAppearing matches against the same
 		// texts.
-		var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+		var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : baffle;
 
 		if (BD1.IsChecked)
 		{
@@ -258,7 +257,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void FPDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : flowPlate;
         if (FPD1.IsChecked)
 		{
             flowPlate = boundRadioBtnValue;
@@ -283,7 +282,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void GDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : gasket;
         if (GD1.IsChecked)
 		{
             gasket = boundRadioBtnValue;
@@ -308,7 +307,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void IBDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : interceptorBody;
         if (IBD1.IsChecked)
 		{
 			interceptorBody = boundRadioBtnValue;
@@ -333,7 +332,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void LDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : lid;
         if (LD1.IsChecked)
 		{
             lid = boundRadioBtnValue;
@@ -358,7 +357,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void LFDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : lidFastener;
         if (LFD1.IsChecked)
 		{
             lidFastener = boundRadioBtnValue;
@@ -383,7 +382,7 @@ public partial class DeficienciesPage : ContentPage
 
 	private void OCDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : outletCap;
         if (OCD1.IsChecked)
 		{
             outletCap = boundRadioBtnValue;
@@ -411,7 +410,7 @@ public partial class DeficienciesPage : ContentPage
 	/// </summary>
 	private void DFDChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : drainsFlowing;
         if (DFD1.IsChecked)
 		{
             drainsFlowing = boundRadioBtnValue;
@@ -427,7 +426,7 @@ public partial class DeficienciesPage : ContentPage
 	/// </summary>
 	private void ODChanged(object sender, CheckedChangedEventArgs e)
     {
-        var boundRadioBtnValue = ((RadioButton)sender).Value.ToString();
+        var boundRadioBtnValue = e.Value ? ((RadioButton)sender).Value.ToString() : otherDeficiency;
         if (OD1.IsChecked)
 		{
             otherDeficiency = boundRadioBtnValue;

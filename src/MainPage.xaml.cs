@@ -105,7 +105,7 @@ public partial class MainPage : ContentPage
     {
         try
         {
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var m_Url = Globals.ServiceUrl("https://inspection-api.example/api/inspection/getStoreInfo");
             dynamic jsonObject = new System.Text.Json.Nodes.JsonObject();
 

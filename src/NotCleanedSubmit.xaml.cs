@@ -78,7 +78,7 @@ public partial class NotCleanedSubmit : ContentPage
     {
         try
         {
-            var client = new HttpClient();
+            using var client = new HttpClient();
             var url = Globals.ServiceUrl("https://inspections-api.example/api/inspection/dataupload");
             var data = new StringContent(json.ToString(), System.Text.Encoding.UTF8, "application/json");
             var response = await client.PostAsync(url, data);
@@ -102,8 +102,8 @@ public partial class NotCleanedSubmit : ContentPage
     private async void OnhomeClicked(object sender, EventArgs e)
     {
         // Removes every page between the root and the top, so the single PopAsync afterwards lands
-        // on the start page; stopping at index 1 keeps the root and the current page.
-        while (Navigation.NavigationStack.Count > 1)
+        // on the start page; stopping at two pages keeps the root and the current page.
+        while (Navigation.NavigationStack.Count > 2)
         {
             Navigation.RemovePage(Navigation.NavigationStack[1]);
         }

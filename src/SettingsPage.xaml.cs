@@ -89,7 +89,7 @@ public partial class SettingsPage : ContentPage
     {
         try
         {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             string url = Globals.ServiceUrl("https://validation-service.example/api/user/validate");
 
             var jsonObject = new JsonObject();

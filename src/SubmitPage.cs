@@ -99,10 +99,9 @@ public partial class SubmitPage : ContentPage
             uploadAI.IsVisible = true;
             uploadAI.IsRunning = true;
 
-            HttpResponseMessage saveCode;
             string jsonString = JsonSerializer.Serialize(toSubmit[0]);
 
-            saveCode = await SubmitInspection(jsonString);
+            using HttpResponseMessage saveCode = await SubmitInspection(jsonString);
 
             uploadLabel.IsVisible = false;
             uploadAI.IsVisible = false;
@@ -132,7 +131,7 @@ public partial class SubmitPage : ContentPage
         try
         {
             //Send the inspection data
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             string jsonString = Globals.ServiceUrl("https://giapi.inspections.example/api/inspection/imageupload");
             dynamic inspectionUpload = new System.Text.Json.Nodes.JsonObject();
@@ -167,7 +166,7 @@ public partial class SubmitPage : ContentPage
         try
         {
             //Send the inspection data
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
             string jsonString = Globals.ServiceUrl("https://giapiV3.inspections.example/api/inspection/dataupload");
 
@@ -196,7 +195,7 @@ public partial class SubmitPage : ContentPage
     {
         // Removes every page between the root and the top, so the PopAsync below lands on the
         // start page.
-        while (Navigation.NavigationStack.Count > 1)
+        while (Navigation.NavigationStack.Count > 2)
         {
             this.Navigation.RemovePage(this.Navigation.NavigationStack[1]);
         };

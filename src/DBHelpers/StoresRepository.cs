@@ -19,11 +19,11 @@ public class StoresRepository
     }
 
     /// <summary>
-    /// Loads every row to count them; returns 0 on failure, the same as an empty table.
+    /// Loads every row to count them; returns -1 on failure, so it is not taken for an empty table.
     /// </summary>
     internal int GetStoreCount()
     {
-        int retVal = 0;
+        int retVal = -1;
 
         try
         {

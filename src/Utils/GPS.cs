@@ -13,15 +13,16 @@ public class GPS
     /// </summary>
     public static async Task<Location> GetCurrentLocation()
     {
+        var cancelTokenSource = new CancellationTokenSource();
         try
         {
             _isCheckingLocation = true;
 
             GeolocationRequest request = new GeolocationRequest(GeolocationAccuracy.Best, TimeSpan.FromSeconds(10));
 
-            _cancelTokenSource = new CancellationTokenSource();
+            _cancelTokenSource = cancelTokenSource;
 
-            return await Geolocation.Default.GetLocationAsync(request, _cancelTokenSource.Token);
+            return await Geolocation.Default.GetLocationAsync(request, cancelTokenSource.Token);
 
         }
         catch (Exception ex)
@@ -30,7 +31,10 @@ public class GPS
         }
         finally
         {
-            _isCheckingLocation = false;
+            // Only the request that started last clears the flag, so one still pending can be
+            // cancelled.
+            if (_cancelTokenSource == cancelTokenSource)
+                _isCheckingLocation = false;
         }
 
         return null;

@@ -26,7 +26,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void NotCleanedResubmitReplacesRecordAndTrapChangeMovesIt()
+    public void ResubmitReplacesRecordAndTrapChangeMovesIt()
     {
         var phone = ToCleaning("1001").Run("tap T1", "tap CN", "type Reason gate locked", "tap fogBtn", "back", "type Reason owner absent", "tap fogBtn");
         Assert.Equal("owner absent", phone.Text("Reason"));
@@ -36,6 +36,9 @@ public class RuleTests
         Assert.Equal("2", phone.Text("Interceptor"));
         Assert.Null(Record(CleaningID("01001", 1)));
         Assert.Equal(("2", "owner absent"), (Record(CleaningID("01001", 2)).trapNumber, Record(CleaningID("01001", 2)).cleanedReason));
+
+        phone.Run("back", "tap CY", "tap photoBtn", "tap fogBtn");
+        Assert.Equal(("Yes", " ", true), (Record().cleaned, Record().cleanedReason, Record().imageData.Length > 0));
     }
 
     /// <summary>Starts the app with a saved first-screen record as the current inspection.</summary>
