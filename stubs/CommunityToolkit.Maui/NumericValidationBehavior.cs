@@ -32,12 +32,6 @@ public class NumericValidationBehavior : Behavior<Entry>
         entry.TextChanged += OnTextChanged;
     }
 
-    protected override void OnDetachingFrom(Entry entry)
-    {
-        entry.TextChanged -= OnTextChanged;
-        base.OnDetachingFrom(entry);
-    }
-
     void OnTextChanged(object sender, TextChangedEventArgs e)
     {
         if (Flags.HasFlag(ValidationFlags.ValidateOnValueChanged))
