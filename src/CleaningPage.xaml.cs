@@ -393,10 +393,10 @@ namespace WelleMex
 
         // "0" means nothing has been stored in this pass, so a fresh record is inserted.
         // Afterwards the trap number marks that a record exists.
-        if (Globals.origninalTrap == "0")
+        if (Globals.originalTrap == "0")
         {
           AppRepo.InsertRecord(Globals.cleaningID, Globals.strStore, trapNumber.ToString(), cleanNum, reason, Globals.currentLocation!, imageData, Globals.username!);
-          Globals.origninalTrap = trapNumber.ToString();
+          Globals.originalTrap = trapNumber.ToString();
         }
         else
         {
@@ -427,7 +427,7 @@ namespace WelleMex
         }
         else
         {
-          Globals.origninalTrap = trapNumber.ToString();
+          Globals.originalTrap = trapNumber.ToString();
           await Navigation.PushAsync(new NotCleanedSubmit());
         }
       }
@@ -437,12 +437,12 @@ namespace WelleMex
     {
       if (await DisplayAlert("Quit and Return", "All data will be lost !\n\n Proceed ? ", "Yes", "No"))
       {
-        // Resets shared state. origninalTrap returns to "0" so the next pass inserts instead of
+        // Resets shared state. originalTrap returns to "0" so the next pass inserts instead of
         // updating.
         Globals.strStore = string.Empty;
         Globals.storeTraps = 0;
         Globals.cleaningID = string.Empty;
-        Globals.origninalTrap = "0";
+        Globals.originalTrap = "0";
         await Navigation.PopAsync();
       }
     }

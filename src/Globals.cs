@@ -29,7 +29,7 @@ namespace WelleMex
 
         public static Location currentLocation { get; set; }
 
-        public static string origninalTrap { get; set; }
+        public static string originalTrap { get; set; }
 
         /// <summary>
         /// Base address of the inspection services; when empty the coded addresses are used.

@@ -19,12 +19,12 @@ public partial class MainPage : ContentPage
 
         // Credentials count only when exactly one user row exists; zero rows or several rows leave
         // the Store button disabled.
-        var existingUSer = AppRepo.GetCurrentUser();
+        var existingUser = AppRepo.GetCurrentUser();
 
-        if (existingUSer != null && existingUSer.Count == 1)
+        if (existingUser != null && existingUser.Count == 1)
         {
-            Globals.username = existingUSer[0].name.Trim();
-            Globals.pin = existingUSer[0].pin.Trim();
+            Globals.username = existingUser[0].name.Trim();
+            Globals.pin = existingUser[0].pin.Trim();
 
             StoreBtn.IsEnabled = true;
             StoreBtn.TextColor = Colors.Black;
@@ -48,12 +48,12 @@ public partial class MainPage : ContentPage
         base.OnAppearing();
         store.Text = "";
 
-        var existingUSer = AppRepo.GetCurrentUser();
+        var existingUser = AppRepo.GetCurrentUser();
 
-        if (existingUSer != null && existingUSer.Count == 1)
+        if (existingUser != null && existingUser.Count == 1)
         {
-            Globals.username = existingUSer[0].name.Trim();
-            Globals.pin = existingUSer[0].pin.Trim();
+            Globals.username = existingUser[0].name.Trim();
+            Globals.pin = existingUser[0].pin.Trim();
 
             StoreBtn.IsEnabled = true;
             StoreBtn.TextColor = Colors.Black;
@@ -211,7 +211,7 @@ public partial class MainPage : ContentPage
                         {
                             // The trap marker is reset to "0" before each new cleaning page is
                             // pushed.
-                            Globals.origninalTrap = "0";
+                            Globals.originalTrap = "0";
                             await Navigation.PushAsync(new CleaningPage());
                         }
                     }

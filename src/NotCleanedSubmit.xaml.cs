@@ -49,11 +49,11 @@ public partial class NotCleanedSubmit : ContentPage
             uploadLabel.IsVisible = true;
             uploadAI.IsVisible = true;
             uploadAI.IsRunning = true;
-            int foo = await SubmitInspection(JsonSerializer.Serialize(toSubmit[0]));
+            int result = await SubmitInspection(JsonSerializer.Serialize(toSubmit[0]));
             uploadLabel.IsVisible = false;
             uploadAI.IsVisible = false;
             uploadAI.IsRunning = false;
-            if (foo == 1)
+            if (result == 1)
             {
                 homeBtn.IsVisible = true;
                 // Hidden only on success so a failed upload can be retried.

@@ -113,8 +113,7 @@ public partial class SettingsPage : ContentPage
         }
         catch (Exception ex)
         {
-            string stuff = ex.Message;
-            return stuff;
+            return ex.Message;
         }
     }
     private async void OnUpdateClicked(object sender, EventArgs e)

@@ -133,7 +133,7 @@ public partial class SubmitPage : ContentPage
             //Send the inspection data
             using HttpClient client = new HttpClient();
 
-            string jsonString = Globals.ServiceUrl("https://giapi.inspections.example/api/inspection/imageupload");
+            string url = Globals.ServiceUrl("https://giapi.inspections.example/api/inspection/imageupload");
             dynamic inspectionUpload = new System.Text.Json.Nodes.JsonObject();
             inspectionUpload.Add("cleaningID", cleaningID);
             inspectionUpload.Add("imageData", imageData);
@@ -143,7 +143,7 @@ public partial class SubmitPage : ContentPage
                 Encoding.UTF8, "application/json");
 
             //POST
-            HttpResponseMessage saveCode = await client.PostAsync(jsonString, content);
+            HttpResponseMessage saveCode = await client.PostAsync(url, content);
 
             if (saveCode.IsSuccessStatusCode)
             {
@@ -168,14 +168,14 @@ public partial class SubmitPage : ContentPage
             //Send the inspection data
             using HttpClient client = new HttpClient();
 
-            string jsonString = Globals.ServiceUrl("https://giapiV3.inspections.example/api/inspection/dataupload");
+            string url = Globals.ServiceUrl("https://giapiV3.inspections.example/api/inspection/dataupload");
 
             var content =
                 new StringContent(json.ToString(),
                 Encoding.UTF8, "application/json");
 
             //POST
-            response = await client.PostAsync(jsonString, content);            
+            response = await client.PostAsync(url, content);            
 
         }
         catch (Exception ex)
