@@ -303,7 +303,6 @@ namespace WelleMex
         if (response.IsSuccessStatusCode)
         {
           var responseData = await response.Content.ReadAsStringAsync();
-          client.Dispose();
           return int.Parse(responseData);
         }
         else
@@ -389,7 +388,7 @@ namespace WelleMex
         // re-selection.
         Globals.cleaningID = $"{strStore}{cleanDate}{trapNumber}";
         string cleanNum = CY.IsChecked ? "Yes" : "No";
-        string reason = string.IsNullOrEmpty(Reason.Text) ? string.Empty : Reason.Text.ToString().Trim();
+        string reason = string.IsNullOrEmpty(Reason.Text) ? string.Empty : Reason.Text.Trim();
 
         // "0" means nothing has been stored in this pass, so a fresh record is inserted.
         // Afterwards the trap number marks that a record exists.

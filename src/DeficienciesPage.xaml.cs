@@ -477,7 +477,7 @@ public partial class DeficienciesPage : ContentPage
         {
             // Trimmed before saving, matching the trim applied on reload, so surrounding
             // whitespace never builds up.
-            string notes = string.IsNullOrEmpty(OE.Text) ? string.Empty : OE.Text.ToString().Trim();
+            string notes = string.IsNullOrEmpty(OE.Text) ? string.Empty : OE.Text.Trim();
 
             // Update changes to the inspection table
             AppRepo.UpdateDeficiencies(Globals.cleaningID, baffle, flowPlate, gasket, interceptorBody, lid, lidFastener,

@@ -62,8 +62,6 @@ public partial class FOGPage : ContentPage
 
     private void DEChanged(object sender, CheckedChangedEventArgs e)
     {
-        RadioButton rb = (RadioButton)sender;
-
         if (DEY.IsChecked == true)
         {
             NotEnteredReason.IsVisible = false;
@@ -160,9 +158,9 @@ public partial class FOGPage : ContentPage
         {
             // A value that fails to parse leaves the total at 0, which the check below then
             // reports as a total of 0 %.
-            decimal fogR = string.IsNullOrEmpty(fog.Text.ToString()) ? 0.0m : Convert.ToDecimal(fog.Text.ToString().Trim());
-            decimal water_r = string.IsNullOrEmpty(water.Text.ToString()) ? 0.0m : Convert.ToDecimal(water.Text.ToString().Trim());
-            decimal fats_r = string.IsNullOrEmpty(fats.Text.ToString()) ? 0.0m : Convert.ToDecimal(fats.Text.ToString().Trim());
+            decimal fogR = string.IsNullOrEmpty(fog.Text) ? 0.0m : Convert.ToDecimal(fog.Text.Trim());
+            decimal water_r = string.IsNullOrEmpty(water.Text) ? 0.0m : Convert.ToDecimal(water.Text.Trim());
+            decimal fats_r = string.IsNullOrEmpty(fats.Text) ? 0.0m : Convert.ToDecimal(fats.Text.Trim());
 
             totalReadings = fogR + water_r + fats_r;
         } 
@@ -179,10 +177,10 @@ public partial class FOGPage : ContentPage
         else
         {
             string dataEntered = DEY.IsChecked == true ? "Yes" : "No";
-            string notEnteredRead = NotEnteredReason.Text.ToString().Trim();
-            string gFOG = string.IsNullOrEmpty(fog.Text.ToString().Trim()) ? "0" : fog.Text.ToString().Trim();
-            string Liq = string.IsNullOrEmpty(water.Text.ToString().Trim()) ? "0" : water.Text.ToString().Trim();
-            string sFats = string.IsNullOrEmpty(fats.Text.ToString().Trim()) ? "0" : fats.Text.ToString().Trim();
+            string notEnteredRead = NotEnteredReason.Text.Trim();
+            string gFOG = string.IsNullOrEmpty(fog.Text.Trim()) ? "0" : fog.Text.Trim();
+            string Liq = string.IsNullOrEmpty(water.Text.Trim()) ? "0" : water.Text.Trim();
+            string sFats = string.IsNullOrEmpty(fats.Text.Trim()) ? "0" : fats.Text.Trim();
 
             // Stores the trimmed text as typed, with an empty field saved as "0", so the stored
             // value matches what was summed.

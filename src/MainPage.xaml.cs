@@ -107,7 +107,7 @@ public partial class MainPage : ContentPage
         {
             using var client = new HttpClient();
             var m_Url = Globals.ServiceUrl("https://inspection-api.example/api/inspection/getStoreInfo");
-            dynamic jsonObject = new System.Text.Json.Nodes.JsonObject();
+            var jsonObject = new System.Text.Json.Nodes.JsonObject();
 
             jsonObject.Add("storeNumber", strStore);
 
@@ -119,7 +119,6 @@ public partial class MainPage : ContentPage
             {
                 var responseString = await response.Content.ReadAsStringAsync();
 
-                client.Dispose();
                 return responseString;
             }
 

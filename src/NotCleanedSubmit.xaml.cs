@@ -80,7 +80,7 @@ public partial class NotCleanedSubmit : ContentPage
         {
             using var client = new HttpClient();
             var url = Globals.ServiceUrl("https://inspections-api.example/api/inspection/dataupload");
-            var data = new StringContent(json.ToString(), System.Text.Encoding.UTF8, "application/json");
+            var data = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
             var response = await client.PostAsync(url, data);
 
             if (response.IsSuccessStatusCode)

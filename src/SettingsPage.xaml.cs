@@ -45,7 +45,7 @@ public partial class SettingsPage : ContentPage
             // Values are URL-encoded before going into the JSON body, so the service receives the
             // encoded form, e.g. "a b" is sent as "a+b".
             string strName = System.Web.HttpUtility.UrlEncode(username.Text.ToLower().Trim());
-            string strPin = System.Web.HttpUtility.UrlEncode(pin.Text.ToString().Trim());
+            string strPin = System.Web.HttpUtility.UrlEncode(pin.Text.Trim());
 
             string result = await ValidateNamePin(strName, strPin);
 
@@ -129,7 +129,7 @@ public partial class SettingsPage : ContentPage
             // Saved without URL encoding, unlike the validation path, so stored values are the
             // plain trimmed text.
             string strName = username.Text.ToLower().Trim();
-            string strPin = pin.Text.ToString().Trim();
+            string strPin = pin.Text.Trim();
 
             int updated = 0;
 

@@ -134,7 +134,7 @@ public partial class SubmitPage : ContentPage
             using HttpClient client = new HttpClient();
 
             string url = Globals.ServiceUrl("https://giapi.inspections.example/api/inspection/imageupload");
-            dynamic inspectionUpload = new System.Text.Json.Nodes.JsonObject();
+            var inspectionUpload = new System.Text.Json.Nodes.JsonObject();
             inspectionUpload.Add("cleaningID", cleaningID);
             inspectionUpload.Add("imageData", imageData);
 
@@ -171,7 +171,7 @@ public partial class SubmitPage : ContentPage
             string url = Globals.ServiceUrl("https://giapiV3.inspections.example/api/inspection/dataupload");
 
             var content =
-                new StringContent(json.ToString(),
+                new StringContent(json,
                 Encoding.UTF8, "application/json");
 
             //POST

@@ -48,7 +48,6 @@ public class StoresRepository
     {
 
         Init();
-        Stores storeInfo = new();
         var storeNumber = int.Parse(strStore);
 
         // The store number is compared as an int, so "0042" finds store 42.
