@@ -1,8 +1,6 @@
 // Stands for the phone's file and image platform, which throws on plain net10.0: a picked file
 // opens from its path, and an image is kept and saved as it is. This stand-in does no downsizing.
-using System.Reflection;
 using HarmonyLib;
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Platform;
 using Microsoft.Maui.Storage;
 
